@@ -1,5 +1,5 @@
 using ImageCapture.Models;
-using ImageCapture.Models.Converters;
+using static ImageCapture.Models.Converters;
 using ImageCapture.ViewModels;
 using Newtonsoft.Json;
 using SQLite;

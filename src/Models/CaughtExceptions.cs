@@ -6,13 +6,13 @@ using Xamarin.Forms;
 
 namespace ImageCapture.Models
 {
-    class CaughtExceptions
+    static class CaughtExceptions
     {
         static string path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         private static string filename = Path.Combine(path, "Errors.txt");
 
 
-        public async static void WriteToFile(Exception exc, bool raygun = true, [CallerLineNumber] int lineNumber = 0, [CallerMemberName] string caller = null)
+        public async static void WriteToFile(this Exception exc, bool raygun = true, [CallerLineNumber] int lineNumber = 0, [CallerMemberName] string caller = null)
         {
             await Application.Current.MainPage.DisplayAlert("Error", exc.Message, "OK");
             using (var sw = new StreamWriter(filename, true))

@@ -6,11 +6,10 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using System.IO;
-using ImageCapture.Data.Database;
+using static ImageCapture.Data.Database;
 using ImageCapture.ViewModels;
 using ImageCapture.Interfaces;
 using ImageCapture.Models;
-using ZXing.Mobile;
 using Newtonsoft.Json;
 namespace ImageCapture.Services
 {

@@ -7,8 +7,9 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using ZXing.Net.Mobile.Forms;
 
-using ImageCapture.Data.Database;
-using ImageCapture.Data.Database.Tables;
+using ImageCapture.Data;
+using static ImageCapture.Data.Database;
+using static ImageCapture.Data.Database.Tables;
 using ImageCapture.Views;
 using ImageCapture.Models;
 

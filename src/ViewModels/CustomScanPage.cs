@@ -1,5 +1,5 @@
 using System;
-using ImageCapture.Data.Database;
+using static ImageCapture.Data.Database;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 using ImageCapture.Models;

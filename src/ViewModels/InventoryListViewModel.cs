@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ImageCapture.Data.Database;
+using ImageCapture.Data;
+using static ImageCapture.Data.Database;
 using ImageCapture.Interfaces;
 using ImageCapture.Services;
 using ImageCapture.Views;
 using Xamarin.Forms;
-using ImageCapture.Data.Database.Tables;
+using static ImageCapture.Data.Database.Tables;
 using ImageCapture.Models;
 
 namespace ImageCapture.ViewModels
@@ -104,7 +105,7 @@ namespace ImageCapture.ViewModels
             {              
                 // Builds the list of locally stored assets matching the search, each with its
                 // photo count.
-                List<Inventory_table> Inventory = TableControl.Inventory.search_on_assetnumber(searched_string, con);
+                List<Inventory_table> Inventory = TableControl.Inventory.search_on_assetnumber(searched_string, con).ToList();
                 foreach (var placeholder in Inventory)
                 {
                     SearchResultData data = new SearchResultData

@@ -6,9 +6,9 @@ using Xamarin.Forms;
 using ImageCapture.Services;
 using ImageCapture.Interfaces;
 using Plugin.Connectivity;
-using ImageCapture.Data.Database;
+using static ImageCapture.Data.Database;
 using ImageCapture.Views;
-using ImageCapture.Data.Database.Tables;
+using static ImageCapture.Data.Database.Tables;
 using ImageCapture.Models;
 
 namespace ImageCapture.ViewModels

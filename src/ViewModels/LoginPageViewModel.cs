@@ -2,8 +2,8 @@ using System;
 using Xamarin.Forms;
 using ImageCapture.Models;
 using System.Runtime.CompilerServices;
-using ImageCapture.Services.SyncHandler;
-using ImageCapture.Data.Database;
+using static ImageCapture.Services.SyncHandler;
+using static ImageCapture.Data.Database;
 using ImageCapture.Interfaces;
 namespace ImageCapture.ViewModels
 {

@@ -1,10 +1,6 @@
-using ImageCapture.Data.Database.Tables;
+using static ImageCapture.Data.Database.Tables;
 using ImageCapture.Interfaces;
 using ImageCapture.Models;
-using ImageCapture.Services.Api;
-using ImageCapture.Services.Api.Request;
-using ImageCapture.Services.Api.RestCalls;
-using ImageCapture.Services.Storage;
 using ImageCapture.Views;
 using Newtonsoft.Json;
 using System;

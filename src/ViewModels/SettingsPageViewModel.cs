@@ -1,6 +1,6 @@
 using System;
 using Xamarin.Forms;
-using ImageCapture.Data.Database;
+using static ImageCapture.Data.Database;
 using ImageCapture.Interfaces;
 using ImageCapture.Models;
 

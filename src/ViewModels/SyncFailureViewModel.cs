@@ -1,9 +1,7 @@
-using ImageCapture.Data.Database.Tables;
+using static ImageCapture.Data.Database.Tables;
+using static ImageCapture.Data.Database;
 using ImageCapture.Models;
-using ImageCapture.Services.Api.RestCalls;
-using ImageCapture.Services.Api.Response;
-using ImageCapture.Services.SyncHandler;
-using ImageCapture.Services.Storage;
+using static ImageCapture.Services.SyncHandler;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
