@@ -48,8 +48,7 @@ namespace ImageCapture.ViewModels
             {
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    // The "I" prefix marks iOS builds; the version check strips one leading
-                    // character from both the installed and the stored strings.
+                    // The "I" prefix marks iOS builds; the version check drops it before comparing.
                     return "I" + DependencyService.Get<IAppVersion>().GetVersion() + "_" + DependencyService.Get<IAppVersion>().GetBuild().ToString();
                 }
                 else
@@ -87,15 +86,14 @@ namespace ImageCapture.ViewModels
 
                 //compare version
                 string[] version = This_App_version_info.Split('_');
-                // Drops the first character of the version, which on iOS is the "I" prefix; on
-                // Android this also strips the first digit. Both sides are cut the same way before
-                // comparing.
-                int a = int.Parse(version[0].Substring(1));
+                // Drops the "I" prefix of iOS builds only, so every digit of the version is
+                // compared.
+                int a = int.Parse(version[0].TrimStart('I'));
 				int b = int.Parse(version[1]);
 				string[] checked_version = Checked_app_version_info.Split('_');
 				// The stored version is read through the same property, so if the stored keys are
 				// missing this falls back to the installed version and no warning appears.
-				int y = int.Parse(checked_version[0].Substring(1));
+				int y = int.Parse(checked_version[0].TrimStart('I'));
 				int z = int.Parse(checked_version[1]);
 
 				if (a < y)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ImageCapture.Host;
 using Xamarin.Forms;
@@ -27,11 +29,45 @@ namespace ImageCapture.Tests
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("imagecapture").FullName);
             Environment.SetEnvironmentVariable("IMAGECAPTURE_DEVICE_ID", "DEV-0001");
             Environment.SetEnvironmentVariable("IMAGECAPTURE_PHOTO", null);
+            Environment.SetEnvironmentVariable("IMAGECAPTURE_SERVER", null);
             Console.SetOut(Output);
             Answers();
         }
 
         protected void Start() => App = Phone.Start();
+
+        /// <summary>
+        /// Starts the web service's stand-in on a free port, with its data file changed by edit,
+        /// and points the host at it.
+        /// </summary>
+        protected static MobileAMS.Service Serve(Func<string, string> edit = null)
+        {
+            string data = Path.Combine(AppContext.BaseDirectory, "data.json");
+            if (edit != null)
+            {
+                string edited = Path.GetTempFileName();
+                File.WriteAllText(edited, edit(File.ReadAllText(data)));
+                data = edited;
+            }
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Environment.SetEnvironmentVariable("IMAGECAPTURE_SERVER", "127.0.0.1:" + port);
+            return MobileAMS.Service.Start(port, data);
+        }
+
+        /// <summary>
+        /// From the main page: Sync Images, then its Sync item opens the login page.
+        /// </summary>
+        protected void LogIn(string user, string password)
+        {
+            Click("Sync Images");
+            Click("Sync");
+            Find<Entry>(Shown, e => e.Placeholder == "User ID").Text = user;
+            Find<Entry>(Shown, e => e.Placeholder == "Password").Text = password;
+            Click("Confirm");
+        }
 
         protected static void Answers(params string[] lines) =>
             Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
