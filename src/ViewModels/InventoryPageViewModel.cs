@@ -26,8 +26,7 @@ namespace ImageCapture.ViewModels
         public Command SyncCommand { get; }
         public Command DeleteCommand { get; }
         /// <summary>
-        /// Next value to hand out for an ImageData; it also serves as the running photo count
-        /// checked against max_images.
+        /// Next value to hand out for an ImageData; it only grows, so no two photos share a value.
         /// </summary>
         int counter;
         public int img { get; set; }
@@ -157,9 +156,6 @@ namespace ImageCapture.ViewModels
                     else
                     {
                         image_sources.Remove(toDelete);
-                        // Counter goes down on delete, so after removing one of values 0,1,2 the
-                        // next capture gets value 2 again.
-                        counter--;
                         TableControl.IMG.DeleteImage(toDelete);
                     }
                     
@@ -178,9 +174,9 @@ namespace ImageCapture.ViewModels
             // An empty path means no photo was taken, so nothing is stored.
             if(photo != "")
             {
-                // With max_images "5" and counter 5, the next photo would be the sixth and is
+                // With max_images "5" and 5 photos shown, the next photo would be the sixth and is
                 // refused; a non-numeric value makes long.Parse throw.
-                if (counter+1 > long.Parse(max_length))
+                if (image_sources.Count+1 > long.Parse(max_length))
                 {
                     if (max_length == "0")
                     {
