@@ -158,8 +158,8 @@ namespace ImageCapture.Data
         public static class TableControl
         {
             /// <summary>
-            /// This wipes all three tables and every stored application property, but the
-            /// connection is left open.
+            /// This wipes all three tables and every stored application property, and closes the
+            /// connection.
             /// </summary>
             public static void DeleteAll()
             {
@@ -167,8 +167,10 @@ namespace ImageCapture.Data
                 db.DeleteAll<Tables.Settings_table>();
                 db.DeleteAll<Tables.Images_table>();
                 db.DeleteAll<Tables.Inventory_table>();
-                // Properties are cleared in memory only; nothing here calls SavePropertiesAsync.
+                Database.CloseDatabase(db);
+                // The cleared properties are saved too, so they stay cleared after a restart.
                 Application.Current.Properties.Clear();
+                Application.Current.SavePropertiesAsync();
 
 
             }
