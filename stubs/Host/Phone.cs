@@ -52,6 +52,7 @@ namespace ImageCapture.Host
                 Show(navigation.Navigation.ModalStack.Reverse().Skip(1).FirstOrDefault() ?? navigation, e.Modal);
             app.ModalPopped += (sender, e) =>
                 Show(e.Modal, navigation.Navigation.ModalStack.LastOrDefault() ?? navigation);
+            navigation.CurrentPage.IsPlatformEnabled = true;
             Show(null, navigation);
             return app;
         }
