@@ -530,9 +530,9 @@ namespace ImageCapture.Data
 
 
                 /// <summary>
-                /// The filename comes from the asset number and the time to the second, so two
-                /// captures of one asset in the same second get the same key; the second insert
-                /// fails and is only logged, but that row is still returned.
+                /// The filename comes from the asset number and the time to the millisecond, so two
+                /// captures of one asset in the same second get keys of their own. An insert that
+                /// fails all the same is only logged, and that row is still returned.
                 /// </summary>
                 public static Tables.Images_table insertImage(string AssetNumber, string Image)
                 {
@@ -542,7 +542,7 @@ namespace ImageCapture.Data
                         Sync_attempted = false,
                         Sync_successful = 0,
                         SyncTime = DateTime.Now,
-                        filename = "IMG_" + AssetNumber + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".jpg" };
+                        filename = "IMG_" + AssetNumber + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".jpg" };
 
                     var db = ConnectToDatabase();
                     try

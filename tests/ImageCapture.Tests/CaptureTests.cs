@@ -147,15 +147,17 @@ namespace ImageCapture.Tests
             Camera(0xFF, 0xD8, 0xFF, 1);
             Click("Photo");
             UntilSaid("Please sync to update max count.");
-            App.Properties["max_images"] = "1";
+            App.Properties["max_images"] = "2";
             Click("Photo");
-            Until(() => Photos.Count == 1);
             Click("Photo");
-            UntilSaid("Sorry, the MAX number of images per inventory is 1.");
+            Until(() => Photos.Count == 2);
+            Click("Photo");
+            UntilSaid("Sorry, the MAX number of images per inventory is 2.");
 
-            var stored = Database.TableControl.IMG.getImages("A1").Single();
-            Assert.Equal(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 1 }), stored.Images);
-            Assert.Equal(stored.filename, Find<Label>(Row(Photos.Single())).Text);
+            var stored = Database.TableControl.IMG.getImages("A1");
+            Assert.Equal(2, stored.Count);
+            Assert.Equal(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 1 }), stored[0].Images);
+            Assert.Equal(stored.Select(p => p.filename), Photos.Select(p => Find<Label>(Row(p)).Text));
         }
 
         [Fact]
