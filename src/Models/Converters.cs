@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Security.Cryptography;
 using System.Text;
 using static ImageCapture.Data.Database.Tables;
 
@@ -122,9 +123,18 @@ namespace ImageCapture.Models
                     ios_version = vals[12],
                     ios_build = vals[13],
                     user_name = username,
-                    password = Convert.ToBase64String(Encoding.UTF8.GetBytes(password_)),
+                    password = hash(password_),
                     customer_name = customer_name
                 };
+            }
+            // Only a salted PBKDF2 hash of the password is kept, never a form it can be read back
+            // from.
+            static string hash(string password_)
+            {
+                using (var pbkdf2 = new Rfc2898DeriveBytes(password_, 16, 100000))
+                {
+                    return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+                }
             }
         }
     }

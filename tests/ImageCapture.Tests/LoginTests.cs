@@ -1,3 +1,5 @@
+using System;
+using System.Text;
 using ImageCapture.Data;
 using ImageCapture.Interfaces;
 using ImageCapture.Views;
@@ -20,6 +22,7 @@ namespace ImageCapture.Tests
             UntilSaid("Sync completed!");
             Assert.Contains("Login complete!", Output.ToString());
             Assert.Equal("staff", Database.TableControl.Settings.get_data().user_name);
+            Assert.DoesNotContain(Database.TableControl.Settings.get_data().password, new[] { "photos", Convert.ToBase64String(Encoding.UTF8.GetBytes("photos")) });
             Assert.Equal("3", App.Properties["max_images"]);
             Start();
             Assert.Equal("Image Capture (DEV)", Shown.Title);
