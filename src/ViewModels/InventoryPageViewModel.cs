@@ -43,7 +43,7 @@ namespace ImageCapture.ViewModels
                 {
                     img_ = value;
                     // Selecting an image in the view starts the delete prompt for it right away.
-                    Delete(img__);
+                    Delete(img__.value);
                 }
             }
         }

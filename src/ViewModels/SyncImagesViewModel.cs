@@ -162,7 +162,10 @@ namespace ImageCapture.ViewModels
         private async void Start_Sync()
         {
             DependencyService.Get<IToast>().Alert("Starting sync");
-            var sync_complete = await Sync.Start();
+            // A sync that throws is logged and reported as incomplete, and the flag is cleared.
+            bool sync_complete = false;
+            try { sync_complete = await Sync.Start(); }
+            catch (Exception e) { CaughtExceptions.WriteToFile(e); }
             if (sync_complete)
             {
                 // RunSync.error is read and then reset here, so it is reported only once per sync.
