@@ -52,13 +52,13 @@ namespace ImageCapture.Services
                             string device_status = await get_mobile_device_reg(DeviceID, appID);
                             if (device_status == "Device Found")
                             {
-                                TableControl.Settings.insert_settings_data(Converters.StringToObj.settings(
-                                    await get_mobile_device_settings(DeviceID, appID), username, password));
                                 if ((await aws_validate_login(DeviceID, username, password)).Contains("-1"))
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Invalid Username Password Combination.", "OK");
                                     return false;
                                 }
+                                TableControl.Settings.insert_settings_data(Converters.StringToObj.settings(
+                                    await get_mobile_device_settings(DeviceID, appID), username, password));
                                 TableControl.Settings.insert_secondary_settings_data(await get_device_settings(DeviceID, appID));
                                 Application.Current.Properties["DateTime"] = DateTime.Now.ToString();
                                 DependencyService.Get<IToast>().Alert("Login complete!");
@@ -91,14 +91,14 @@ namespace ImageCapture.Services
                 bool Completed = true;
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    await Upload_unsynced_assets();
-                    await Check_Assets_that_should_be_completed();
+                    Completed = await Upload_unsynced_assets();
+                    Completed = await Check_Assets_that_should_be_completed() && Completed;
 
                     return Completed;
                 }
                 else
                     DependencyService.Get<IToast>().Alert("No internet connection detected.");
-                return Completed;
+                return false;
             }
 
             private static async Task<bool> Upload_unsynced_assets()
@@ -161,7 +161,7 @@ namespace ImageCapture.Services
                         else
                         {
                             DependencyService.Get<IToast>().Alert("Unable to sync image" + record.filename);
-                            return Completed;
+                            return false;
                         }
                     }
                     catch (Exception e)
@@ -397,20 +397,20 @@ namespace ImageCapture.Services
         {
             try
             {
-                InsertSoapEnvelopeIntoWebRequest(soapEnvelopeXml, webRequest);
+                await InsertSoapEnvelopeIntoWebRequest(soapEnvelopeXml, webRequest);
                 webRequest.Timeout = 10000;
                 webRequest.KeepAlive = true;
                 try
                 {
 
 
-                    using (WebResponse webResponse = webRequest.GetResponse())
+                    using (WebResponse webResponse = await webRequest.GetResponseAsync())
                     {
                         string soapResult;
                         using (StreamReader rd = new StreamReader(webResponse.GetResponseStream()))
                         {
 
-                            soapResult = rd.ReadToEnd();
+                            soapResult = await rd.ReadToEndAsync();
                             rd.Close();
                         }
 
@@ -434,9 +434,9 @@ namespace ImageCapture.Services
 
         }
 
-        private static void InsertSoapEnvelopeIntoWebRequest(XmlDocument soapEnvelopeXml, HttpWebRequest webRequest)
+        private static async Task InsertSoapEnvelopeIntoWebRequest(XmlDocument soapEnvelopeXml, HttpWebRequest webRequest)
         {
-            using (Stream stream = webRequest.GetRequestStream())
+            using (Stream stream = await webRequest.GetRequestStreamAsync())
             {
                 soapEnvelopeXml.Save(stream);
             }

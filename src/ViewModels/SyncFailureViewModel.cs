@@ -19,7 +19,7 @@ namespace ImageCapture.ViewModels
     /// </summary>
     class SyncFailureViewModel : INotifyPropertyChanged
     {
-        IEnumerable<Images_table> bad_inv_;
+        IEnumerable<Images_table> bad_inv_ = new List<Images_table>();
         Images_table Selected_error_data_ = null;
         public ICommand SyncAllCommand { get; }
         public event PropertyChangedEventHandler PropertyChanged;
@@ -70,7 +70,7 @@ namespace ImageCapture.ViewModels
         public SyncFailureViewModel()
         {
             SyncAllCommand = new Command(vm => SyncAll());
-            // If loading fails, the error is logged and bad_inv keeps its previous value.
+            // If loading fails, the error is logged and bad_inv stays an empty list.
             try {
                 bad_inv = TableControl.IMG.Get_error_inventory();
             }
@@ -83,9 +83,9 @@ namespace ImageCapture.ViewModels
             if (accept) { 
                 try
                 {
-                    await Sync.Upload_unsynced_assets(Selected_error_data);
-                    // The image is removed from the list only after its upload returns without
-                    // throwing. A failed upload leaves it listed and only logs the error.
+                    // The image is removed from the list only after its upload succeeds. A failed
+                    // upload leaves it listed; the upload itself reports the error.
+                    if (!await Sync.Upload_unsynced_assets(Selected_error_data)) return;
                     var l = bad_inv.ToList();
                     l.Remove(Selected_error_data);
                     bad_inv = l;
@@ -112,9 +112,9 @@ namespace ImageCapture.ViewModels
                         // assigning a new list to bad_inv inside the loop does not disturb the
                         // iteration.
                         foreach (var record in bad_inv) {
-                            // Uploads run one after another. The first exception stops the loop,
-                            // and images already sent stay removed from the list.
-                            await Sync.Upload_unsynced_assets(record);
+                            // Uploads run one after another. The first failed upload stops the
+                            // loop, and images already sent stay removed from the list.
+                            if (!await Sync.Upload_unsynced_assets(record)) throw new Exception("Unable to sync image " + record.filename);
                             var l = bad_inv.ToList();
                             l.Remove(record);
                             bad_inv = l;

@@ -61,5 +61,29 @@ namespace ImageCapture.Tests
             Assert.Empty(Listed());
             Assert.All(photos.Select(Stored), photo => Assert.True(photo.Sync_attempted && photo.Sync_successful == 0));
         }
+
+        [Fact]
+        public void Sync_failures_keeps_listing_a_photo_whose_resend_fails()
+        {
+            Serve().Dispose();
+            Start();
+            var photo = Database.TableControl.IMG.insertImage("A1", Png);
+            Database.TableControl.IMG.UpdateScannedToFalse(photo.filename);
+            Click("Sync Images");
+            Click("Sync Failures");
+            var failures = Find<ListView>(Shown);
+            IEnumerable<Images_table> Listed() => (IEnumerable<Images_table>)failures.ItemsSource;
+
+            Answers("y");
+            failures.SelectedItem = Listed().Single();
+            Until(() => Output.ToString().Split("Error: ").Length == 3);
+            Answers("y");
+            Click("Re-sync all images");
+            UntilSaid("Unable to sync all images.");
+
+            Assert.Single(Listed());
+            Assert.DoesNotContain("re-synced", Output.ToString());
+            Assert.False(Stored(photo).Sync_attempted);
+        }
     }
 }
