@@ -27,11 +27,12 @@ namespace ImageCapture.ViewModels
                 AutomationId = "zxingScannerView",
             };
             zxing.OnScanResult += (result) =>
+            {
+                // Analysis stops at the first result, before the pop is queued, so further frames
+                // cannot raise more results and navigate back again.
+                zxing.IsAnalyzing = false;
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    // Analysis stops before the pop so further frames cannot raise more results
-                    // and navigate back again.
-                    zxing.IsAnalyzing = false;
                     // The page is popped before sending, so subscribers get the scanned text after
                     // the scanner is already gone.
                     await Navigation.PopAsync();
@@ -44,6 +45,7 @@ namespace ImageCapture.ViewModels
                         MessagingCenter.Send(result.Text, "Loc");
                     }
                 });
+            };
 
             overlay = new ZXingDefaultOverlay
             {

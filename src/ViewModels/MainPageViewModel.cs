@@ -77,9 +77,9 @@ namespace ImageCapture.ViewModels
             SyncImagesCommand = new Command((vm) => Nav_to_SyncImages());
             SettingsCommand = new Command((vm) => Nav_to_Settings());
             ExitCommand = new Command((vm) => exit());
-            // Runs off the UI thread and sets AllowFlash to true every time this view model is
-            // created.
-            Task.Run(() => { checkFlash(); });
+            // Runs on the UI thread, which reads and saves the same properties, and sets
+            // AllowFlash to true every time this view model is created.
+            Device.BeginInvokeOnMainThread(() => { checkFlash(); });
         }
 
         public string Title
