@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Security.Cryptography;
-using System.Text;
 using static ImageCapture.Data.Database.Tables;
 
 namespace ImageCapture.Models

@@ -59,12 +59,12 @@ namespace ImageCapture.Services
                 if (photo != null)
                 {
                     // Each GetStream call gives a fresh stream, so the preview, the thumbnail
-                    // stream and both text conversions do not share a read position; the streams
-                    // of the conversions are closed once read.
+                    // stream and the text conversion do not share a read position; the stream of
+                    // the conversion is closed once read.
                     ImageSource = ImageSource.FromStream(() => { return photo.GetStream(); });
                     _thumbStream = photo.GetStream();
                     using (Stream thumb = photo.GetStream()) _thumbnailImg = AppImages.StreamToBase64String(thumb);
-                    using (Stream image = photo.GetStream()) return AppImages.StreamToBase64String(image);
+                    return _thumbnailImg;
                 }
                 else
                 {
