@@ -23,8 +23,8 @@ namespace ImageCapture.Services
     {
         #region Global Variables
         private static string appID = "AIC";
-        const string dev_MobileAdmin_url_ = "http://dev.mobileapp.example:8080/MobileAMS/services/MobileAMS";
-        const string dev_MobileAdmin_url_SNV = "http://dev.mobileapp.example:8080/MobileAdmin/services/MobileWSAdmin";
+        const string dev_MobileAMS_url = "http://dev.mobileapp.example:8080/MobileAMS/services/MobileAMS";
+        const string dev_MobileAdmin_url = "http://dev.mobileapp.example:8080/MobileAdmin/services/MobileWSAdmin";
         static string DeviceID { get { return DependencyService.Get<IDeviceID>().getDeviceID(); } }
         static string UserName
         {
@@ -224,7 +224,7 @@ namespace ImageCapture.Services
 
         private static async Task<string> get_mobile_error_assets(string deviceID, string appID)
         {
-            string url = dev_MobileAdmin_url_;
+            string url = dev_MobileAMS_url;
             string _action = "MobileAdmin.get_mobile_error_assets";
 
             XmlDocument soapEnvelopeXml = get_mobile_error_assets_soap_XML(deviceID, appID);
@@ -234,7 +234,7 @@ namespace ImageCapture.Services
         }
         private static async Task<string> post_imagecapture_asset(string deviceID, string appID, string assetnum, string filename, string image, string username)
         {
-            string url = dev_MobileAdmin_url_;
+            string url = dev_MobileAMS_url;
             string _action = "MobileAdmin.post_imagecapture_asset";
 
             XmlDocument soapEnvelopeXml = create_post_imagecapture_asset_XML(deviceID, appID, assetnum, filename, image, username);
@@ -245,7 +245,7 @@ namespace ImageCapture.Services
         }
         private static async Task<string> get_mobile_device_reg(string deviceID, string appID)
         {
-            string url = dev_MobileAdmin_url_SNV;
+            string url = dev_MobileAdmin_url;
             string _action = "MobileAdmin.get_mobile_device_reg";
 
             XmlDocument soapEnvelopeXml = create_device_reg_soap_XML(deviceID, appID);
@@ -256,7 +256,7 @@ namespace ImageCapture.Services
         }
         private static async Task<string> get_check_asset_image_sync(string deviceID, string appID, string assetnumber, string filename)
         {
-            string url = dev_MobileAdmin_url_;
+            string url = dev_MobileAMS_url;
             string _action = "MobileAdmin.check_asset_image_sync";
 
             XmlDocument soapEnvelopeXml = check_asset_image_sync_XML(deviceID, appID, assetnumber, filename);
@@ -270,7 +270,7 @@ namespace ImageCapture.Services
         {
             try
             {
-                string url = dev_MobileAdmin_url_SNV;
+                string url = dev_MobileAdmin_url;
                 string _action = "MobileAdmin.get_mobile_device_settings";
 
                 XmlDocument soapEnvelopeXml = create_get_mobile_device_settings_XML(deviceID, appID);
@@ -284,7 +284,7 @@ namespace ImageCapture.Services
         {
             try
             {
-                string url = dev_MobileAdmin_url_;
+                string url = dev_MobileAMS_url;
                 string _action = "MobileAMS.get_device_settings";
 
                 XmlDocument soapEnvelopeXml = create_get_device_settings_XML(deviceID, appID);
@@ -376,8 +376,7 @@ namespace ImageCapture.Services
         {
             XmlDocument soapEnvelopeDocument = new XmlDocument();
             String strReq = "<device_id>" + deviceid + "</device_id><app_id>AIC</app_id><user>" + System.Security.SecurityElement.Escape(Username) + "</user><pwd>" + System.Security.SecurityElement.Escape(Password) + "</pwd>";
-            string stringREQ = XmlHandler._soap_validate_login_xml_env + strReq + XmlHandler._soap_validate_login_xml_env_end;
-            soapEnvelopeDocument.LoadXml(stringREQ);
+            soapEnvelopeDocument.LoadXml(XmlHandler._soap_validate_login_xml_env + strReq + XmlHandler._soap_validate_login_xml_env_end);
             return soapEnvelopeDocument;
         }
         #endregion
