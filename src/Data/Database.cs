@@ -219,7 +219,7 @@ namespace ImageCapture.Data
                 public static void create_inventory(string AssetNumber)
                 {
                
-                    var user = new Tables.Inventory_table()
+                    var inventory = new Tables.Inventory_table()
                     {
                         AssetNumber = AssetNumber
                     };
@@ -228,7 +228,7 @@ namespace ImageCapture.Data
                     {
                         // AssetNumber is the primary key, so inserting a duplicate throws and is
                         // only logged.
-                        db.Insert(user);
+                        db.Insert(inventory);
                     }
                     catch (Exception ex)
                     {
@@ -607,14 +607,12 @@ namespace ImageCapture.Data
                 }
                 public static void DeleteImage(ImageData image)
                 {
-                    string thum = image.source._thumbnailImg;
-
                     var db = ConnectToDatabase();
                     try
                     {
                         // Removes every row holding this image text, so two identical images would
                         // both be deleted.
-                        db.Query<Tables.Images_table>("Delete from Thumbnail_table where Images = ?", thum);
+                        db.Query<Tables.Images_table>("Delete from Thumbnail_table where Images = ?", image.source._thumbnailImg);
                     }
                     catch (Exception ex)
                     {

@@ -87,17 +87,12 @@ namespace ImageCapture.Services
             using (MemoryStream ms = new MemoryStream())
             {
                 input.CopyTo(ms);
-                var mReturn = Convert.ToBase64String(ms.ToArray());
-                return mReturn;
+                return Convert.ToBase64String(ms.ToArray());
             }
         }
         public static Stream Base64toStream(String input)
         {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                byte[] decodedBytes = Convert.FromBase64String(input);
-                return new MemoryStream(decodedBytes);
-            }
+            return new MemoryStream(Convert.FromBase64String(input));
         }
     }
 }

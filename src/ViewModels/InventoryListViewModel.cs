@@ -105,13 +105,13 @@ namespace ImageCapture.ViewModels
             {              
                 // Builds the list of locally stored assets matching the search, each with its
                 // photo count.
-                List<Inventory_table> Inventory = TableControl.Inventory.search_on_assetnumber(searched_string, con).ToList();
-                foreach (var placeholder in Inventory)
+                List<Inventory_table> inventory = TableControl.Inventory.search_on_assetnumber(searched_string, con).ToList();
+                foreach (var record in inventory)
                 {
                     SearchResultData data = new SearchResultData
                     {
-                        AssetNumber = placeholder.AssetNumber,
-                        ImageCount = TableControl.IMG.getimagescount(placeholder.AssetNumber, con),                       
+                        AssetNumber = record.AssetNumber,
+                        ImageCount = TableControl.IMG.getimagescount(record.AssetNumber, con),                       
 
                     };
                     // Only assets with at least one photo are listed; an asset with zero photos is
@@ -122,7 +122,7 @@ namespace ImageCapture.ViewModels
                     }
                     else
                     {
-                        TableControl.Inventory.Delete_where_assetnumber_equal_x(placeholder.AssetNumber);
+                        TableControl.Inventory.Delete_where_assetnumber_equal_x(record.AssetNumber);
                     }
                 }
             }

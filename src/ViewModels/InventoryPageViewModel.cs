@@ -20,7 +20,7 @@ namespace ImageCapture.ViewModels
     public class InventoryPageViewModel
     {
         #region Private Fields
-        public ImageData img_ = null;
+        public ImageData Selected_image_ = null;
         public Command CaptureCommand { get; }
         public Command DoneCommand { get; }
         public Command SyncCommand { get; }
@@ -31,19 +31,19 @@ namespace ImageCapture.ViewModels
         int counter;
         public int img { get; set; }
         public ObservableCollection<ImageData> image_sources { get; set; }
-        public ImageData img__
+        public ImageData Selected_image
         {
             get
             {
-                return img_;
+                return Selected_image_;
             }
             set
             {
                 if(value != null)
                 {
-                    img_ = value;
+                    Selected_image_ = value;
                     // Selecting an image in the view starts the delete prompt for it right away.
-                    Delete(img__.value);
+                    Delete(Selected_image.value);
                 }
             }
         }

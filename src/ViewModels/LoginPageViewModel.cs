@@ -64,8 +64,7 @@ namespace ImageCapture.ViewModels
                     // Reads the platform's version and build from the application properties; a
                     // missing key throws and falls back to the installed version, so the check
                     // passes.
-                    string s = Device.RuntimePlatform == Device.iOS ? Application.Current.Properties["ios_version"].ToString() + "_" + Application.Current.Properties["ios_build"].ToString() : Application.Current.Properties["android_version"].ToString() + "_" + Application.Current.Properties["android_build"].ToString();
-                    return s;
+                    return Device.RuntimePlatform == Device.iOS ? Application.Current.Properties["ios_version"].ToString() + "_" + Application.Current.Properties["ios_build"].ToString() : Application.Current.Properties["android_version"].ToString() + "_" + Application.Current.Properties["android_build"].ToString();
                 }
                 catch (Exception e)
                 {
@@ -88,21 +87,21 @@ namespace ImageCapture.ViewModels
                 string[] version = This_App_version_info.Split('_');
                 // Drops the "I" prefix of iOS builds only, so every digit of the version is
                 // compared.
-                int a = int.Parse(version[0].TrimStart('I'));
-				int b = int.Parse(version[1]);
+                int current_version = int.Parse(version[0].TrimStart('I'));
+				int current_build = int.Parse(version[1]);
 				string[] checked_version = Checked_app_version_info.Split('_');
 				// The stored version is read through the same property, so if the stored keys are
 				// missing this falls back to the installed version and no warning appears.
-				int y = int.Parse(checked_version[0].TrimStart('I'));
-				int z = int.Parse(checked_version[1]);
+				int checked_version_number = int.Parse(checked_version[0].TrimStart('I'));
+				int checked_build = int.Parse(checked_version[1]);
 
-				if (a < y)
+				if (current_version < checked_version_number)
 				{
 					await App.Current.MainPage.DisplayAlert("Warning", "The current version of this app is old.", "OK");
 				}
-                else if(a == y)
+                else if(current_version == checked_version_number)
                 {
-                    if(b < z)
+                    if(current_build < checked_build)
                     {
                         await App.Current.MainPage.DisplayAlert("Warning", "The current version of this app is old.", "OK");
                     }

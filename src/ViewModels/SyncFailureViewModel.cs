@@ -86,9 +86,9 @@ namespace ImageCapture.ViewModels
                     // The image is removed from the list only after its upload succeeds. A failed
                     // upload leaves it listed; the upload itself reports the error.
                     if (!await Sync.Upload_unsynced_assets(Selected_error_data)) return;
-                    var l = bad_inv.ToList();
-                    l.Remove(Selected_error_data);
-                    bad_inv = l;
+                    var remaining = bad_inv.ToList();
+                    remaining.Remove(Selected_error_data);
+                    bad_inv = remaining;
                     DependencyService.Get<IToast>().Alert("Image re-synced");
                 }
                 catch (Exception e)
@@ -115,9 +115,9 @@ namespace ImageCapture.ViewModels
                             // Uploads run one after another. The first failed upload stops the
                             // loop, and images already sent stay removed from the list.
                             if (!await Sync.Upload_unsynced_assets(record)) throw new Exception("Unable to sync image " + record.filename);
-                            var l = bad_inv.ToList();
-                            l.Remove(record);
-                            bad_inv = l;
+                            var remaining = bad_inv.ToList();
+                            remaining.Remove(record);
+                            bad_inv = remaining;
                         }
                         DependencyService.Get<IToast>().Alert("Inventory re-sync complete");
                     }

@@ -86,9 +86,8 @@ namespace ImageCapture.ViewModels
             get
             {
                 try { 
-                DateTime datetimeString = Convert.ToDateTime(Application.Current.Properties["DateTime"].ToString());
-                    TimeSpan time = datetimeString.TimeOfDay;
-                    return time.ToString();
+                DateTime datetime = Convert.ToDateTime(Application.Current.Properties["DateTime"].ToString());
+                    return datetime.TimeOfDay.ToString();
                 }
                 catch (Exception) { return ""; }
                 
@@ -156,7 +155,7 @@ namespace ImageCapture.ViewModels
 
             // Fraction of the starting total that has been handled. For example, total 10 with 7
             // left gives (10 - 7) / 10 = 0.3.
-            progress_ = Convert.ToDouble(Convert.ToDouble(total) - Convert.ToDouble(Number_of_images_to_sync)) / Convert.ToDouble(total);
+            progress_ = Convert.ToDouble(total - Number_of_images_to_sync) / total;
         }
         //Run the sync progress and alert appropriately. 
         private async void Start_Sync()
